@@ -263,7 +263,18 @@ namespace Playlister.ViewModel
             }
             Status = "";
             ProgressBarVisible = false;
-            MessageBox.Show("All work is done!\n\nEnjoy!", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
+            if (e.Error != null)
+            {
+                Errors.ShowErrorMessage(e.Error.Message);
+            }
+            else if (e.Cancelled)
+            {
+                MessageBox.Show("The copy was stopped.", "Stopped", MessageBoxButton.OK, MessageBoxImage.Information);
+            }
+            else
+            {
+                MessageBox.Show("All work is done!\n\nEnjoy!", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
+            }
         }
 
         private void worker_DoWork(object sender, DoWorkEventArgs e)
