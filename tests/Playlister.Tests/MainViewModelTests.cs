@@ -61,7 +61,7 @@ namespace Playlister.Tests
             string other = Path.Combine(_root, "other.mp3");
             System.IO.File.WriteAllText(song, "song");
             System.IO.File.WriteAllText(other, "other");
-            MyVirtualFolder party = new MyVirtualFolder { Name = "Party", Path = Path.Combine(_root, "VirtualDJ", "folders", "Sets.subfolders", "Party.vdjfolder"), Checked = true };
+            MyVirtualFolder party = new MyVirtualFolder { Name = "Party", Path = Path.Combine(_root, "VirtualDJ", "folders", "Vol. 1.subfolders", "Party.vdjfolder"), Checked = true };
             party.Songs.Add(new VirtualFolderSong { path = song });
             party.Songs.Add(new VirtualFolderSong { path = missing });
             MyVirtualFolder unticked = new MyVirtualFolder { Name = "Other", Path = Path.Combine(_root, "VirtualDJ", "folders", "Other.vdjfolder") };
@@ -78,7 +78,7 @@ namespace Playlister.Tests
 
             doWork.Invoke(viewModel, new object[] { null, new DoWorkEventArgs(null) });
 
-            Assert.True(System.IO.File.Exists(Path.Combine(_root, "copy", "Sets", "Party", "song.mp3")));
+            Assert.True(System.IO.File.Exists(Path.Combine(_root, "copy", "Vol. 1", "Party", "song.mp3")));
             Assert.False(System.IO.File.Exists(Path.Combine(_root, "copy", "Other", "other.mp3")));
             Assert.Equal(1, viewModel.FilesCopied);
             Assert.Equal(1, viewModel.CouldNotCopy);

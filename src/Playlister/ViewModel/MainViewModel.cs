@@ -326,7 +326,7 @@ namespace Playlister.ViewModel
                             copyToFolder = CopyToPath;
                             foreach (string item in treeFolders)
                             {
-                                copyToFolder = copyToFolder + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(item);
+                                copyToFolder = copyToFolder + Path.DirectorySeparatorChar + item.Replace(virtualFolderExtension, "");
                             }
                             if (CopyToFolderExists(copyToFolder))
                             {
