@@ -472,11 +472,11 @@ namespace Playlister.ViewModel
 
                 XmlSerializer deserializer = new XmlSerializer(typeof(VirtualFolder));
 
-                VirtualFolder p;
+                VirtualFolder virtualFolder;
 
                 using (XmlReader reader = XmlReader.Create(path, settings))
                 {
-                    p = (VirtualFolder)deserializer.Deserialize(reader);
+                    virtualFolder = (VirtualFolder)deserializer.Deserialize(reader);
                 }
                 
                 var vFolder = new Model.MyVirtualFolder();
@@ -490,7 +490,7 @@ namespace Playlister.ViewModel
                 { 
                     //Virtual folder already exisiting
                     //Take songs and put it to the existing folder
-                    foreach (VirtualFolderSong song in p.song)
+                    foreach (VirtualFolderSong song in virtualFolder.song)
                     {
                         vFolders.First().Songs.Add(song);
                     }
@@ -498,7 +498,7 @@ namespace Playlister.ViewModel
                 else
                 {                    
                     //new virtual folder
-                    foreach (VirtualFolderSong song in p.song)
+                    foreach (VirtualFolderSong song in virtualFolder.song)
                     {
                         vFolder.Songs.Add(song);
                     }
@@ -542,8 +542,8 @@ namespace Playlister.ViewModel
             if (result == DialogResult.OK)
             {
                 CopyToPath = ofd.SelectedPath;
-                DirectoryInfo ofdo = new DirectoryInfo(CopyToPath);
-                _copyToDrive = ofdo.Root.Name;
+                DirectoryInfo copyToDirectory = new DirectoryInfo(CopyToPath);
+                _copyToDrive = copyToDirectory.Root.Name;
             }
         }                
         #endregion
