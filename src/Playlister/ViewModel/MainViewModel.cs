@@ -370,8 +370,7 @@ namespace Playlister.ViewModel
                                         }
                                         else
                                         {
-                                            FileNotFoundException fnEx = new FileNotFoundException();
-                                            _tempFileArray.Add(new Model.File(song.path, "File doesn't exist.", fnEx.Message));
+                                            _tempFileArray.Add(new Model.File(song.path, "File doesn't exist.", new FileNotFoundException().Message));
                                             CouldNotCopy = CouldNotCopy + 1;
                                         }
                                     }
